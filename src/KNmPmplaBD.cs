@@ -1,0 +1,664 @@
+using KactusDiscovery;
+using KNmPmplaBD.ServiceReference;
+using Midas;
+using System;
+using System.ServiceModel;
+using System.Runtime.InteropServices;
+
+namespace KNmPmplaBD
+{
+    /// <summary>
+    /// The GUIDs and ProgId are the identity registered with COM. Changing them or the member order
+    /// breaks existing callers of the older desktop application.
+    /// </summary>
+    [Guid("21D154DD-E17B-4799-9AE9-9B61E6E55F8F")]
+    [ComVisible(true)]
+    public interface IKNmPmpla
+    {
+        void Set_Appserver(string valueA, string valueB);
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
+        int Generic(object pDataIN, out object pDataOUT);
+        DateTime BuscarFechaServidor();
+        void ActualizarSalidas(string pStCodProg);
+        void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
+        int GenerarRMT(object pDataIN);
+        void AsignaEmpresa(object pDataIN);
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+    }
+
+    [ComVisible(true)]
+    [Guid("8B922380-E8BB-42B2-BA90-2AE88E78E3A0")]    
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ProgId("KNmPmplaBD.KNmPmpla")]
+
+    public class KNmPmpla : IKNmPmpla, IAppServer, IDisposable
+    {
+        /// <summary>
+        /// Every call goes through this one channel. Set_Appserver replaces it without closing the
+        /// previous one, and Dispose closes only the current one.
+        /// </summary>
+        private IAppServerContract com = null; //'To keep one instance alive during a session
+
+        /// <summary>
+        /// Shown to the user whenever a call is not retried after a communication failure or
+        /// timeout. The text asks the user to sign in again after inactivity.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+
+        public KNmPmpla()
+        {
+
+        }
+
+        //'Sintaxis        : InicializaServer
+        //'Parametros      : NINGUNO
+        //'Descripcion     : Vuelve a conectar con el servidor y repite el inicio de sesión
+        //'                  con los últimos datos recibidos
+        private void InicializaServer()
+        {
+            // Before Set_Appserver and ProgramLogin have both run once, g_valueA, g_valueB and
+            // g_data_in are null. A reconnect at that point builds a channel from nulls and logs
+            // in with null data.
+            Set_Appserver(g_valueA, g_valueB);
+            // ProgramLogin returns 0 when its own call hits a CommunicationException or
+            // TimeoutException, so only a login the server actually rejects with 1 stops the retry
+            // here. An unreachable server falls through to the retried call, which then throws.
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                throw new COMException(g_Txterror); 
+        }
+
+        //'Sintaxis        : Set_Appserver
+        //'Descripcion     : programa que permite conectar con el appserver.
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            // The endpoint values are stored first so that InicializaServer can rebuild the same
+            // connection after a failure.
+            g_valueA = valueA;
+            g_valueB = valueB;
+            //' Crea una instancia de la clase ServiceWrapper ubicada en KactusDiscovery.dll
+            com = new ServiceWrapper<IAppServerContract>(valueA, valueB).Channel;
+        }
+
+        private void OnChannelFaulted(object sender, System.EventArgs e)
+        {
+        }
+
+
+        /// <summary>
+        /// This method and the others that return data retry once after a reconnect. Login, server
+        /// date, the program-path lookup, company assignment and AS_Execute do not.
+        /// </summary>
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object obj;
+            try
+            {
+                obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj == null)
+                {
+                    // A null result is returned as DBNull so the COM caller receives a Variant
+                    // null instead of an empty reference.
+                    return DBNull.Value;
+                }
+                else
+                {
+                    return obj;
+                }
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                 // Retries exactly once, after reconnecting and logging in again with the last
+                 // saved login data. If the retry also fails, its exception escapes this catch
+                 // unwrapped, so COM sees the raw .NET exception, not a COMException.
+                 InicializaServer();
+                 obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                 if (obj == null)
+                 {
+                     return DBNull.Value;
+                 }
+                 else
+                 {
+                     return obj;
+                 }
+            }
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+                 obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (obj == null)
+                {
+                    return DBNull.Value;
+                }
+                else
+                {
+                    return obj;
+                }
+            }
+            catch (Exception ex)
+            {
+                // The type name and message are joined with no separator, for example
+                // "System.InvalidCastExceptionSpecified cast...".
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+
+            object[] Para;
+            if(CommandText == null)
+            {
+                CommandText = "";
+            }
+            // A COM caller sends DBNull for no parameters. It is turned into an empty string and
+            // then wrapped below, so the contract always receives a non-null object[].
+            if(Params is DBNull)
+            {
+                Params = "";
+            }
+            // Any non-array value, including the empty string set above, becomes a one-element
+            // array. For example, a single value 5 is sent as { 5 }.
+            if(Params is object[] && !(Params is DBNull))
+            {
+                Para = (object[]) Params;
+            }
+            else
+            {
+                Para = new object[1];
+                Para[0] = Params;
+            }
+            
+            object obj;
+            try
+            {
+                obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Para, ref OwnerData);
+                // Params is cleared on the way back, so the caller never gets the server's changed
+                // parameter array through this ref argument.
+                Params = "";
+                return obj;
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                 InicializaServer();
+                 obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Para, ref OwnerData);
+                 Params = "";
+                 return obj;
+            }
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+                 obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Para, ref OwnerData);
+                Params = "";
+                return obj;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] Para;
+
+            // Any non-DBNull value must already be an object[]. Otherwise the cast throws
+            // InvalidCastException outside the try block, and COM sees it without COMException
+            // wrapping.
+            if(!(Data is DBNull))
+            {
+                Para = (object[]) Data;
+            }
+            else
+            {
+                Para = new object[1];
+                Para[0] = "";
+            }
+            try
+            {
+                return  com.AS_DataRequest(ProviderName, Para);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                 InicializaServer();
+                 return  com.AS_DataRequest(ProviderName, Para);
+            }
+            catch (TimeoutException ex)
+            {
+                // Unlike AS_ApplyUpdates and AS_GetRecords, a timeout here is not retried. The
+                // caller gets the exception type name joined to the inactivity message.
+                throw new COMException( ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try
+            {
+                return com.AS_GetProviderNames();
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                 InicializaServer();
+                 return com.AS_GetProviderNames();
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException( ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                 InicializaServer();
+                 return com.AS_GetParams(ProviderName, ref OwnerData);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException( ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try
+            {
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                 InicializaServer();
+                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException( ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try
+            {
+                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                // AS_Execute never reconnects. A dropped channel reaches the caller as a
+                // COMException with the WCF message.
+                throw new COMException(ex.Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException( ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+                    try
+                    {
+                        // g_data_in is saved before the call, so a login that fails or is rejected
+                        // still replaces the data InicializaServer replays on every later
+                        // reconnect.
+                        g_data_in = p_data_in;
+                       
+                            object[] objeto = (object[])p_data_in;
+
+                            object[] dataout;
+                            int respuesta;
+                            respuesta = com.ProgramLogin(objeto, out dataout, out p_txtError);
+
+                            p_data_out = dataout;
+                            return respuesta;//'0 /CORRECTO
+                                             //'1 /INCORRECTO
+                    }
+                    catch (System.ServiceModel.FaultException ex)
+                    {
+                        throw new COMException(ex.Message);
+                    }
+                    catch (System.ServiceModel.CommunicationException ex)
+                    {
+                        // A communication failure or timeout is reported as result 0 with the
+                        // exception text in p_txtError. Callers therefore cannot tell it from a
+                        // successful login by the return code alone.
+                        p_data_out = 0;
+                        p_txtError = ex.Message;
+                        return 0;
+                    }
+                    catch (TimeoutException ex)
+                    {
+                        p_data_out = 0;
+                        p_txtError = ex.Message;
+                        return 0;
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new COMException(ex.Message);
+                    }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+       {
+            object[] dataIN;
+            // DBNull becomes a one-element array holding an empty string so the contract receives
+            // a non-null array. Any other value must be an object[], and it is cast outside the
+            // try.
+            if (pDataIN is DBNull)
+            {
+                dataIN = new object[1];
+                dataIN[0] = "";
+            }
+            else
+            {
+                dataIN = (object[])pDataIN;
+            }
+            try
+            {
+                 object[] dataout;
+                 int respuesta;
+                 respuesta = com.Generic(dataIN, out dataout);
+
+                 pDataOUT = dataout;
+                 return respuesta;//'0 /CORRECTO
+                 //'1 /INCORRECTO
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                // Generic does not reconnect. Both communication failures and timeouts report the
+                // inactivity message prefixed with the exception type name.
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + ex.Message);
+            }
+        }
+
+
+        public DateTime BuscarFechaServidor()
+        {
+                    try
+                    {
+                            return com.BuscarFechaServidor();
+                    }
+                    catch (System.ServiceModel.FaultException ex)
+                    {
+                        throw new COMException(ex.Message);
+                    }
+                    catch (System.ServiceModel.CommunicationException ex)
+                    {
+                        // These handlers put two spaces between the type name and the text, while
+                        // the AS_ methods and Generic use none.
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (TimeoutException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+                    }
+        }
+
+        public void ActualizarSalidas(String pStCodProg)
+        {
+                    try
+                    {
+                            com.ActualizarSalidas(pStCodProg);
+
+                    }
+                    catch (System.ServiceModel.FaultException ex)
+                    {
+                        throw new COMException(ex.Message);
+                    }
+                    catch (System.ServiceModel.CommunicationException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (TimeoutException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+                    }
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+                    try
+                    {
+                            object[] objeto = (object[])pArrPrograma;
+
+                            object[] dataout;
+                            com.BuscarPathProgramaArreglo(objeto, pStParams, pStTipUsua, pStCodUsua, out dataout);
+
+                            pDataOUT = dataout;
+
+                    }
+                    catch (System.ServiceModel.FaultException ex)
+                    {
+                        throw new COMException(ex.Message);
+                    }
+                    catch (System.ServiceModel.CommunicationException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (TimeoutException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+                    }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+                    try
+                    {
+                            object[] objeto = (object[])pDataIN;
+
+                            int respuesta;
+                            respuesta = com.GenerarRMT(objeto);
+
+                            return respuesta;//'0 /CORRECTO
+                                             //'1 /INCORRECTO
+
+                    }
+                    catch (System.ServiceModel.FaultException ex)
+                    {
+                        throw new COMException(ex.Message);
+                    }
+                    catch (System.ServiceModel.CommunicationException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (TimeoutException ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + Message);
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+                    }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] objeto = (object[])pDataIN;
+                com.AsignaEmpresa(objeto);
+
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            object[] objeto;
+            object[] dataout;
+            int respuesta;
+            object[] objeto2;
+            object[] dataout2;
+            int respuesta2;
+            object[] objeto3;
+            object[] dataout3;
+            int respuesta3;
+
+            try
+            {
+                objeto = (object[])pDataIN;
+                respuesta = com.EjecutarSQL(objeto,out dataout, out pStError);
+
+                // The result code mirrors the server, where 0 means success and 1 means failure.
+                // Error details come back in pStError.
+                pDataOUT = dataout;
+                return respuesta;//'0 /CORRECTO
+                //'1 /INCORRECTO
+
+            }
+            catch (System.ServiceModel.FaultException ex)
+            {
+                throw new COMException(ex.Message);
+            }
+            catch (System.ServiceModel.CommunicationException ex)
+            {
+                // The SQL is sent a second time after reconnecting. If the first attempt reached
+                // the server before the connection failed, the statement may run twice.
+                InicializaServer();
+                // pDataIN is cast again because the first cast sits inside the try. A bad input
+                // type would have thrown InvalidCastException there instead, not a
+                // CommunicationException.
+                objeto2 = (object[])pDataIN;
+                respuesta2 = com.EjecutarSQL(objeto2, out dataout2, out pStError);
+
+                pDataOUT = dataout2;
+                return respuesta2;
+            }
+            catch (TimeoutException ex)
+            {
+                InicializaServer();
+                objeto3 = (object[])pDataIN;
+                respuesta3 = com.EjecutarSQL(objeto3, out dataout3, out pStError);
+
+                pDataOUT = dataout3;
+                return respuesta3;
+            }
+            catch (Exception ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + ex.Message);
+            }
+        }
+
+        #region IDisposable Members
+
+        /// <summary>
+        /// Dispose client object of WCF (important)
+        /// </summary>
+        public void Dispose()
+        {
+            // A faulted WCF channel throws from Close, so it is aborted instead. A channel in any
+            // other state is closed normally.
+            if(com != null)
+            {
+                if(((IClientChannel) com).State == CommunicationState.Faulted)
+                {
+                    ((IClientChannel) com).Abort();
+                }
+                else
+                {
+                    ((IClientChannel) com).Close();
+                }
+            }
+        }
+        #endregion
+    }
+}
