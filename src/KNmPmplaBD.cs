@@ -34,8 +34,8 @@ namespace KNmPmplaBD
     public class KNmPmpla : IKNmPmpla, IAppServer, IDisposable
     {
         /// <summary>
-        /// Every call goes through this one channel. Set_Appserver replaces it without closing the
-        /// previous one, and Dispose closes only the current one.
+        /// Every call goes through this one channel. Set_Appserver aborts the previous one when it
+        /// replaces it, and Dispose closes the current one.
         /// </summary>
         private IAppServerContract com = null; //'To keep one instance alive during a session
 
@@ -59,16 +59,15 @@ namespace KNmPmplaBD
         //'Sintaxis        : InicializaServer
         //'Parametros      : NINGUNO
         //'Descripcion     : Vuelve a conectar con el servidor y repite el inicio de sesión
-        //'                  con los últimos datos recibidos
+        //'                  con los últimos datos aceptados
         private void InicializaServer()
         {
-            // Before Set_Appserver and ProgramLogin have both run once, g_valueA, g_valueB and
+            // Before Set_Appserver has run and a login has been accepted, g_valueA, g_valueB and
             // g_data_in are null. A reconnect at that point builds a channel from nulls and logs
             // in with null data.
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin returns 0 when its own call hits a CommunicationException or
-            // TimeoutException, so only a login the server actually rejects with 1 stops the retry
-            // here. An unreachable server falls through to the retried call, which then throws.
+            // ProgramLogin returns 1 both for a login the server rejects and for one that hits a
+            // CommunicationException or TimeoutException, so either stops the retry here.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror); 
         }
@@ -81,6 +80,8 @@ namespace KNmPmplaBD
             // connection after a failure.
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel) com).Abort();
             //' Crea una instancia de la clase ServiceWrapper ubicada en KactusDiscovery.dll
             com = new ServiceWrapper<IAppServerContract>(valueA, valueB).Channel;
         }
@@ -91,8 +92,10 @@ namespace KNmPmplaBD
 
 
         /// <summary>
-        /// This method and the others that return data retry once after a reconnect. Login, server
-        /// date, the program-path lookup, company assignment and AS_Execute do not.
+        /// The methods that return data retry once after a reconnect, except that this method and
+        /// EjecutarSQL send again only when the channel had already faulted, so nothing reached the
+        /// server; after any other failure they reconnect and report it. Login, server date, the
+        /// program-path lookup, company assignment and AS_Execute do not retry.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -117,10 +120,13 @@ namespace KNmPmplaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                 // Retries exactly once, after reconnecting and logging in again with the last
-                 // saved login data. If the retry also fails, its exception escapes this catch
-                 // unwrapped, so COM sees the raw .NET exception, not a COMException.
+                 // Reconnects and logs in again with the last accepted login data. The server may
+                 // already have applied the delta, so it is sent again only when the old channel
+                 // had faulted before this call. If that retry fails, its exception escapes this
+                 // catch unwrapped, so COM sees the raw .NET exception, not a COMException.
                  InicializaServer();
+                 if (!(ex is CommunicationObjectFaultedException))
+                     throw new COMException(ex.GetType().FullName + Message);
                  obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                  if (obj == null)
                  {
@@ -134,15 +140,7 @@ namespace KNmPmplaBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                 obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (obj == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return obj;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -357,16 +355,15 @@ namespace KNmPmplaBD
         {
                     try
                     {
-                        // g_data_in is saved before the call, so a login that fails or is rejected
-                        // still replaces the data InicializaServer replays on every later
-                        // reconnect.
-                        g_data_in = p_data_in;
-                       
                             object[] objeto = (object[])p_data_in;
 
                             object[] dataout;
                             int respuesta;
                             respuesta = com.ProgramLogin(objeto, out dataout, out p_txtError);
+                            // Only an accepted login replaces the data InicializaServer replays on a
+                            // later reconnect.
+                            if (respuesta == 0)
+                                g_data_in = p_data_in;
 
                             p_data_out = dataout;
                             return respuesta;//'0 /CORRECTO
@@ -378,18 +375,17 @@ namespace KNmPmplaBD
                     }
                     catch (System.ServiceModel.CommunicationException ex)
                     {
-                        // A communication failure or timeout is reported as result 0 with the
-                        // exception text in p_txtError. Callers therefore cannot tell it from a
-                        // successful login by the return code alone.
+                        // A communication failure or timeout is reported as a failed login, result
+                        // 1, with the exception text in p_txtError.
                         p_data_out = 0;
                         p_txtError = ex.Message;
-                        return 0;
+                        return 1;
                     }
                     catch (TimeoutException ex)
                     {
                         p_data_out = 0;
                         p_txtError = ex.Message;
-                        return 0;
+                        return 1;
                     }
                     catch (Exception ex)
                     {
@@ -589,9 +585,6 @@ namespace KNmPmplaBD
             object[] objeto2;
             object[] dataout2;
             int respuesta2;
-            object[] objeto3;
-            object[] dataout3;
-            int respuesta3;
 
             try
             {
@@ -611,9 +604,11 @@ namespace KNmPmplaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // The SQL is sent a second time after reconnecting. If the first attempt reached
-                // the server before the connection failed, the statement may run twice.
+                // The server may already have run the statement, so after reconnecting it is sent
+                // again only when the old channel had faulted before this call.
                 InicializaServer();
+                if (!(ex is CommunicationObjectFaultedException))
+                    throw new COMException(ex.GetType().FullName + "  " + Message);
                 // pDataIN is cast again because the first cast sits inside the try. A bad input
                 // type would have thrown InvalidCastException there instead, not a
                 // CommunicationException.
@@ -626,11 +621,7 @@ namespace KNmPmplaBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                objeto3 = (object[])pDataIN;
-                respuesta3 = com.EjecutarSQL(objeto3, out dataout3, out pStError);
-
-                pDataOUT = dataout3;
-                return respuesta3;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace KNmPmplaBD.Tests
@@ -14,7 +15,7 @@ namespace KNmPmplaBD.Tests
         const string Inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         readonly int port;
-        readonly StringWriter serverLog = new StringWriter();
+        readonly ServerLog serverLog = new ServerLog();
         readonly KNmPmpla kn = new KNmPmpla();
         ServiceHost host;
 
@@ -34,6 +35,35 @@ namespace KNmPmplaBD.Tests
             host.Abort();
         }
 
+        // The server's console. Once it prints a line starting with DropAfter, it drops that
+        // session's connection, so the call has run on the server but its answer is lost.
+        class ServerLog : StringWriter
+        {
+            public string DropAfter;
+
+            public override void WriteLine(string value)
+            {
+                base.WriteLine(value);
+                if (DropAfter != null && value.StartsWith(DropAfter))
+                {
+                    DropAfter = null;
+                    OperationContext.Current.Channel.Abort();
+                }
+            }
+        }
+
+        void AssertRunOnceAndReported(string call, Action run)
+        {
+            object data;
+            string error;
+            kn.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error);
+            serverLog.GetStringBuilder().Clear();
+            serverLog.DropAfter = call;
+            var ex = Assert.Throws<COMException>(run);
+            Assert.EndsWith(Inactivity, ex.Message);
+            Assert.Single(Regex.Matches(serverLog.ToString(), "^" + call, RegexOptions.Multiline));
+        }
+
         [Fact]
         public void ProgramLogin_AcceptsUserAndPassword_RejectsEmptyPassword()
         {
@@ -44,6 +74,10 @@ namespace KNmPmplaBD.Tests
 
             Assert.Equal(1, kn.ProgramLogin(new object[] { "ana", "" }, out data, out error));
             Assert.Equal("Usuario o clave vacios", error);
+
+            host.Close();
+            Assert.Equal(1, kn.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -97,6 +131,9 @@ namespace KNmPmplaBD.Tests
 
             Assert.Equal(1, kn.EjecutarSQL(new object[] { "" }, out data, out error));
             Assert.Equal("SQL vacio", error);
+
+            AssertRunOnceAndReported("EjecutarSQL", () => kn.EjecutarSQL(new object[] { "UPDATE nomina" }, out data, out error));
+            Assert.Equal(0, kn.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
         }
 
         [Fact]
@@ -125,6 +162,8 @@ namespace KNmPmplaBD.Tests
             object owner = "o";
             Assert.Same(DBNull.Value, kn.AS_ApplyUpdates("dspEmpleados", "delta", 0, out errors, ref owner));
             Assert.Equal(0, errors);
+
+            AssertRunOnceAndReported("AS_ApplyUpdates", () => kn.AS_ApplyUpdates("dspEmpleados", "delta", 0, out errors, ref owner));
         }
 
         [Fact]
@@ -167,10 +206,11 @@ namespace KNmPmplaBD.Tests
         }
 
         [Fact]
-        public void DroppedConnection_EjecutarSQLReconnectsAndLogsInAgain_BuscarFechaServidorDoesNot()
+        public void DroppedConnection_AS_GetRecordsReconnectsAndLogsInAgain_BuscarFechaServidorDoesNot()
         {
-            object data;
+            object data, parameters = DBNull.Value, owner = "o";
             string error;
+            int recs;
             kn.ProgramLogin(new object[] { "ana", "secreto" }, out data, out error);
             var other = new KNmPmpla();
             other.Set_Appserver("localhost", port.ToString());
@@ -179,8 +219,7 @@ namespace KNmPmplaBD.Tests
             host = AppServer.AppServer.Open(port);
             serverLog.GetStringBuilder().Clear();
 
-            Assert.Equal(0, kn.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
-            Assert.Equal(new object[] { "SELECT 1" }, (object[])data);
+            Assert.Equal("dspEmpleados \"SELECT\" {\"\"}", kn.AS_GetRecords("dspEmpleados", 10, out recs, 0, "SELECT", ref parameters, ref owner));
             Assert.Contains("ProgramLogin \"ana\" \"secreto\"", serverLog.ToString());
 
             var ex = Assert.Throws<COMException>(() => other.BuscarFechaServidor());
