@@ -15,7 +15,7 @@ namespace KNmPmplaBD
     [ComVisible(true)]
     public interface IKNmPmpla
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -48,8 +48,8 @@ namespace KNmPmplaBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmPmpla()
         {
@@ -62,10 +62,10 @@ namespace KNmPmplaBD
         //'                  con los últimos datos aceptados
         private void InicializaServer()
         {
-            // Before Set_Appserver has run and a login has been accepted, g_valueA, g_valueB and
+            // Before Set_Appserver has run and a login has been accepted, g_host, g_port and
             // g_data_in are null. A reconnect at that point builds a channel from nulls and logs
             // in with null data.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 1 both for a login the server rejects and for one that hits a
             // CommunicationException or TimeoutException, so either stops the retry here.
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -74,16 +74,16 @@ namespace KNmPmplaBD
 
         //'Sintaxis        : Set_Appserver
         //'Descripcion     : programa que permite conectar con el appserver.
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // The endpoint values are stored first so that InicializaServer can rebuild the same
             // connection after a failure.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel) com).Abort();
             //' Crea una instancia de la clase ServiceWrapper ubicada en KactusDiscovery.dll
-            com = new ServiceWrapper<IAppServerContract>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServerContract>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, System.EventArgs e)

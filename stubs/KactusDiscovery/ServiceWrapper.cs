@@ -1,5 +1,5 @@
 // Stand-in for KactusDiscovery.dll: builds the WCF channel to the app server at
-// net.tcp://{valueA}:{valueB}/KNmPmplaWCF, valueA being the app server's host and valueB its port.
+// net.tcp://{host}:{port}/KNmPmplaWCF.
 // NetTcpBinding, because the contract requires sessions.
 using System.ServiceModel;
 
@@ -7,10 +7,10 @@ namespace KactusDiscovery
 {
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmPmplaWCF"));
+                new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmPmplaWCF"));
             Channel = factory.CreateChannel();
         }
 
