@@ -166,7 +166,7 @@ namespace KNmPmplaBD
             }
             // Any non-array value, including the empty string set above, becomes a one-element
             // array. For example, a single value 5 is sent as { 5 }.
-            if(Params is object[] && !(Params is DBNull))
+            if(Params is object[])
             {
                 Para = (object[]) Params;
             }
@@ -355,11 +355,9 @@ namespace KNmPmplaBD
         {
                     try
                     {
-                            object[] objeto = (object[])p_data_in;
-
                             object[] dataout;
                             int respuesta;
-                            respuesta = com.ProgramLogin(objeto, out dataout, out p_txtError);
+                            respuesta = com.ProgramLogin((object[])p_data_in, out dataout, out p_txtError);
                             // Only an accepted login replaces the data InicializaServer replays on a
                             // later reconnect.
                             if (respuesta == 0)
@@ -494,10 +492,8 @@ namespace KNmPmplaBD
         {
                     try
                     {
-                            object[] objeto = (object[])pArrPrograma;
-
                             object[] dataout;
-                            com.BuscarPathProgramaArreglo(objeto, pStParams, pStTipUsua, pStCodUsua, out dataout);
+                            com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out dataout);
 
                             pDataOUT = dataout;
 
@@ -524,12 +520,7 @@ namespace KNmPmplaBD
         {
                     try
                     {
-                            object[] objeto = (object[])pDataIN;
-
-                            int respuesta;
-                            respuesta = com.GenerarRMT(objeto);
-
-                            return respuesta;//'0 /CORRECTO
+                            return com.GenerarRMT((object[])pDataIN);//'0 /CORRECTO
                                              //'1 /INCORRECTO
 
                     }
@@ -555,8 +546,7 @@ namespace KNmPmplaBD
         {
             try
             {
-                object[] objeto = (object[])pDataIN;
-                com.AsignaEmpresa(objeto);
+                com.AsignaEmpresa((object[])pDataIN);
 
             }
             catch (System.ServiceModel.FaultException ex)
@@ -579,17 +569,12 @@ namespace KNmPmplaBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] objeto;
             object[] dataout;
             int respuesta;
-            object[] objeto2;
-            object[] dataout2;
-            int respuesta2;
 
             try
             {
-                objeto = (object[])pDataIN;
-                respuesta = com.EjecutarSQL(objeto,out dataout, out pStError);
+                respuesta = com.EjecutarSQL((object[])pDataIN, out dataout, out pStError);
 
                 // The result code mirrors the server, where 0 means success and 1 means failure.
                 // Error details come back in pStError.
@@ -612,11 +597,10 @@ namespace KNmPmplaBD
                 // pDataIN is cast again because the first cast sits inside the try. A bad input
                 // type would have thrown InvalidCastException there instead, not a
                 // CommunicationException.
-                objeto2 = (object[])pDataIN;
-                respuesta2 = com.EjecutarSQL(objeto2, out dataout2, out pStError);
+                respuesta = com.EjecutarSQL((object[])pDataIN, out dataout, out pStError);
 
-                pDataOUT = dataout2;
-                return respuesta2;
+                pDataOUT = dataout;
+                return respuesta;
             }
             catch (TimeoutException ex)
             {
