@@ -1,4 +1,4 @@
-// Does the COM caller's part: joins KNmPmpla to the app server, signs in and calls each job once.
+// Does the COM caller's part: joins KNmPmpla to the app server, signs in and calls each method once.
 // Arguments: host port user password.
 using System;
 using KNmPmplaBD;
